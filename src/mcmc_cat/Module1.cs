@@ -1,0 +1,318 @@
+using System;
+using System.Linq;
+using BayesOmegaCat;
+
+namespace mcmc_cat
+{
+    /// <summary>
+    /// Holds unmanaged chains indexed 0..NSimu inclusive, so each outer array has NSimu+1 rows;
+    /// NSimu must not change between allocation and clear_me.
+    /// </summary>
+    internal unsafe class MCMC_Cat
+    : IDisposable
+    {
+    	public rnp2to191.RNP2to191* rn;
+    	public string header_msg;
+    	public int N;
+    	public int M;
+    	public int NBndry;
+    	public int NSimu;
+    	public int** XCat;
+    	public Double** T;
+    	public Double** mu;
+    	public Double** Lambda;
+    	public Double** C;
+    	public Double** sgmE;
+    	public Double* Rel;
+    	public Double* sd_Lambda;
+    	public Double* sd_C;
+    	public Double* sd_sgmE;
+    	public Double* sd_mu;
+    	public Double* sd_T;
+    	public int* acpt_Lambda;
+    	public int* acpt_C;
+    	public int* acpt_T;
+    	public int* acpt_mu;
+    	public int* acpt_sgmE;
+    	
+    	public MCMC_Cat()
+    	{
+    	}
+    	
+    	~MCMC_Cat()
+    	{
+    		Dispose(false);
+    	}
+    	
+    	public void Dispose()
+    	{
+    		Dispose(true);
+    		GC.SuppressFinalize(this);
+    	}
+    	
+    	protected virtual void Dispose(bool disposing)
+    	{
+    		clear_me();
+    	}
+    	
+    	/// <summary>
+    	/// Each pointer is freed if non-null but not reset, so calling this twice frees the same
+    	/// memory twice.
+    	/// </summary>
+    	public void clear_me()
+    	{
+    		
+    		int num8;
+    		int num7;
+    		int num6;
+    		int num5;
+    		int num4;
+    		
+    		if (rn != null)
+    			Module1.delete(rn);
+    		if (Lambda != null)
+    		{
+    			num4 = 0;
+    			if (num4 <= NSimu)
+    			{
+    				do 
+    				{
+    					Module1.delete(Lambda[num4]);
+    					num4++;
+    				} while (!(num4 > NSimu));
+    			}
+    			Module1.delete(Lambda);
+    		}
+    		if (C != null)
+    		{
+    			num5 = 0;
+    			if (num5 <= NSimu)
+    			{
+    				do 
+    				{
+    					Module1.delete(C[num5]);
+    					num5++;
+    				} while (!(num5 > NSimu));
+    			}
+    			Module1.delete(C);
+    		}
+    		if (sgmE != null)
+    		{
+    			num6 = 0;
+    			if (num6 <= NSimu)
+    			{
+    				do 
+    				{
+    					Module1.delete(sgmE[num6]);
+    					num6++;
+    				} while (!(num6 > NSimu));
+    			}
+    			Module1.delete(sgmE);
+    		}
+    		if (T != null)
+    		{
+    			num7 = 0;
+    			if (num7 <= NSimu)
+    			{
+    				do 
+    				{
+    					Module1.delete(T[num7]);
+    					num7++;
+    				} while (!(num7 > NSimu));
+    			}
+    			Module1.delete(T);
+    		}
+    		if (mu != null)
+    		{
+    			num8 = 0;
+    			if (num8 <= NSimu)
+    			{
+    				do 
+    				{
+    					Module1.delete(mu[num8]);
+    					num8++;
+    				} while (!(num8 > NSimu));
+    			}
+    			Module1.delete(mu);
+    		}
+    		
+    		if (sd_Lambda != null)
+    			Module1.delete(sd_Lambda);
+    		if (sd_C != null)
+    			Module1.delete(sd_C);
+    		if (sd_sgmE != null)
+    			Module1.delete(sd_sgmE);
+    		if (sd_T != null)
+    			Module1.delete(sd_T);
+    		if (sd_mu != null)
+    			Module1.delete(sd_mu);
+    		if (Rel != null)
+    			Module1.delete(Rel);
+    		if (acpt_Lambda != null)
+    			Module1.delete(acpt_Lambda);
+    		if (acpt_C != null)
+    			Module1.delete(acpt_C);
+    		if (acpt_T != null)
+    			Module1.delete(acpt_T);
+    		if (acpt_mu != null)
+    			Module1.delete(acpt_mu);
+    		if (acpt_sgmE != null)
+    			Module1.delete(acpt_sgmE);
+    	}
+    }
+    
+    internal unsafe class CalcDistri
+    : IDisposable
+    {
+    	public Double* distri;
+    	public int n;
+    	public int n1;
+    	public int n2;
+    	public Double s_x;
+    	public Double e_x;
+    	public Double w;
+    	public Double* samples;
+    	public int n_data;
+    	public string msg;
+    	
+    	public CalcDistri()
+    	{
+    	}
+    	
+    	~CalcDistri()
+    	{
+    		Dispose(false);
+    	}
+    	
+    	public void Dispose()
+    	{
+    		Dispose(true);
+    		GC.SuppressFinalize(this);
+    	}
+    	
+    	protected virtual void Dispose(bool disposing)
+    	{
+    		clearMe();
+    	}
+    	
+    	public void clearMe()
+    	{
+    		if (distri != null)
+    			Module1.delete(distri);
+    		if (samples != null)
+    			Module1.delete(samples);
+    	}
+    	
+    	/// <summary>
+    	/// Allocates vn+1 values so distri[0..vn] are valid, and copies vn_data samples so the
+    	/// caller keeps ownership of vsamples. When a byte count would overflow 32 bits the request
+    	/// becomes 0xFFFFFFFF so the allocation fails.
+    	/// </summary>
+    	public void Init(int vn, int vn1, int vn2, Double vs_x, Double ve_x, Double vw, 
+    		Double* vsamples, int vn_data, string vmsg)
+    	{
+    		int num;
+    		uint size;
+    		uint size2;
+    		
+    		n = vn;
+    		if ((uint)(vn + 1) <= 536870911u)
+    			size2 = (uint)(vn + 1 << 3);
+    		else
+    			size2 = 4294967295u;
+    		distri = (Double*)Module1.@new(size2);
+    		n1 = vn1;
+    		n2 = vn2;
+    		s_x = vs_x;
+    		e_x = ve_x;
+    		w = vw;
+    		n_data = vn_data;
+    		if ((uint)vn_data <= 536870911u)
+    			size = (uint)(vn_data << 3);
+    		else
+    			size = 4294967295u;
+    		samples = (Double*)Module1.@new(size);
+    		num = 0;
+    		if (num < n_data)
+    		{
+    			do 
+    			{
+    				samples[num] = vsamples[num];
+    				num++;
+    			} while (!(num >= n_data));
+    		}
+    		msg = vmsg;
+    	}
+    	
+    	public Double sqr(Double v)
+    	{
+    		return v * v;
+    	}
+    	
+    	/// <summary>
+    	/// Unnormalised Gaussian: exp(-((x-c)/w)^2 / 2).
+    	/// </summary>
+    	public Double kernel(Double x, Double c, Double w)
+    	{
+    		Double num = (x - c) / w;
+    		return Math.Exp(num * num * -0.5);
+    	}
+    	
+    	/// <summary>
+    	/// Gaussian kernel density at x with bandwidth w. Divides by sqrt(2π)·w·n_data so the curve
+    	/// integrates to 1. n_data of 0 gives NaN.
+    	/// </summary>
+    	public Double k_ave(Double x)
+    	{
+    		int num;
+    	
+    		Double result;
+    		Double num2;
+    		
+    		num = 0;
+    		result = 0;
+    		if (num < n_data)
+    		{
+    			do 
+    			{
+    				num2 = (x - samples[num]) / w;
+    				result = Math.Exp(num2 * num2 * -0.5) + result;
+    				num++;
+    			} while (!(num >= n_data));
+    		}
+    		return result / (Math.Sqrt(6.283185307179586) * w * n_data);
+    	}
+    	
+    	/// <summary>
+    	/// Fills distri[n1..n2], where point k is at x = s_x + (e_x - s_x)·k/n. n1 and n2 must lie
+    	/// within 0..n. Progress is shown every 1000 points.
+    	/// </summary>
+    	public void do_calc()
+    	{
+    		int num;
+    		int i;
+    		
+    		DispMessage dispMessage = new DispMessage();
+    		dispMessage.Show();
+    		dispMessage.ShowMessage(msg + "I'm calculating...");
+    		num = n1;
+    		i = n2;
+    		if (num <= i)
+    		{
+    			do 
+    			{
+    				if (num - num / 1000 * 1000 == 0)
+    				{
+    					dispMessage.ShowMessage(string.Concat(string.Concat(string.Concat(string.Concat(msg, ": "), (num.ToString())), "/"), (i - n1).ToString()));
+    				}
+    				distri[num] = k_ave((e_x - s_x) * num / n + s_x);
+    				num++;
+    				i = n2;
+    			} while (!(num > i));
+    		}
+    		dispMessage.Close();
+    		if (dispMessage != null)
+    			((IDisposable)dispMessage).Dispose();
+    	}
+    }
+}
