@@ -3,7 +3,9 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using BayesOmegaCat;
 using mcmc_cat;
+using rnp2to191;
 
 namespace EqLmbd4C3m10n200
 {
@@ -258,6 +260,280 @@ namespace EqLmbd4C3m10n200
     			}
     		}
     		return result;
+    	}
+    	
+    	void buttonGO_Click(Object sender, EventArgs e)
+    	{
+    		if (openFileDialog1.ShowDialog() != DialogResult.OK)
+    			return;
+    		if (saveFileDialog1.ShowDialog() != DialogResult.OK)
+    			return;
+    		DoSimulation(openFileDialog1.FileName, saveFileDialog1.FileName);
+    	}
+    	
+    	/// <summary>
+    	/// Reads the settings, then for each data set generates the data, samples the posterior and
+    	/// writes one results line.
+    	/// </summary>
+    	internal void DoSimulation(String settings_file, String results_file)
+    	{
+    		int R, N, M, NSimu, burn_in, i, j, k, r, s, ck;
+    		Double lambda, sigma;
+    		String str;
+    		
+    		fin = new StreamReader(settings_file);
+    		SeekSlash();
+    		R = int.Parse(SeekStr(fin.ReadLine(), 0));
+    		SeekSlash();
+    		str = fin.ReadLine();
+    		N = int.Parse(SeekStr(str, 0));
+    		M = int.Parse(SeekStr(str, 1));
+    		SeekSlash();
+    		str = fin.ReadLine();
+    		lambda = Double.Parse(SeekStr(str, 0));
+    		sigma = Double.Parse(SeekStr(str, 1));
+    		SeekSlash();
+    		str = fin.ReadLine();
+    		NBndry = int.Parse(SeekStr(str, 0));
+    		modelC = (Double*)Module1.@new((uint)(NBndry * sizeof(Double)));
+    		for (k = 0; k < NBndry; k++)
+    			modelC[k] = Double.Parse(SeekStr(str, k + 1));
+    		SeekSlash();
+    		str = fin.ReadLine();
+    		NSimu = int.Parse(SeekStr(str, 0));
+    		burn_in = int.Parse(SeekStr(str, 1));
+    		SeekSlash();
+    		RNP2to191 stream = new RNP2to191();
+    		stream.set_seed(uint.Parse(SeekStr(fin.ReadLine(), 0)));
+    		fin.Close();
+    		
+    		Double rho = sqr(M * lambda) / (sqr(M * lambda) + M * sqr(sigma));
+    		int** XCat = (int**)Module1.@new((uint)(N * sizeof(int*)));
+    		for (i = 0; i < N; i++)
+    			XCat[i] = (int*)Module1.@new((uint)(M * sizeof(int)));
+    		StreamWriter fout = new StreamWriter(results_file);
+    		fout.WriteLine("data set\trho\tEAP\tSD\tMED\tMAP\tlower\tupper\tP");
+    		DispMessage dispMessage = new DispMessage();
+    		dispMessage.Show();
+    		for (r = 1; r <= R; r++)
+    		{
+    			MCMC_Cat mc = new MCMC_Cat();
+    			mc.header_msg = "data set " + r + "/" + R;
+    			dispMessage.SetMsg(mc.header_msg);
+    			mc.N = N;
+    			mc.M = M;
+    			mc.NBndry = NBndry;
+    			mc.NSimu = NSimu;
+    			mc.rn = (RNP2to191*)Module1.@new((uint)sizeof(RNP2to191));
+    			*mc.rn = stream;
+    			mc.XCat = XCat;
+    			for (i = 0; i < N; i++)
+    			{
+    				Double t = mc.rn->rand_n();
+    				for (j = 0; j < M; j++)
+    					XCat[i][j] = ConvXtoCat(lambda * t + sigma * mc.rn->rand_n());
+    			}
+    			mc.T = new_chain(NSimu, N, 0);
+    			mc.mu = new_chain(NSimu, M, 0);
+    			mc.Lambda = new_chain(NSimu, M, lambda);
+    			mc.sgmE = new_chain(NSimu, M, sigma);
+    			mc.C = new_chain(NSimu, NBndry, 0);
+    			for (k = 0; k < NBndry; k++)
+    				mc.C[0][k] = modelC[k];
+    			mc.Rel = new_vec(NSimu + 1, 0);
+    			mc.sd_T = new_vec(N, 0.1);
+    			mc.sd_mu = new_vec(M, 0.1);
+    			mc.sd_Lambda = new_vec(M, 0.1);
+    			mc.sd_sgmE = new_vec(M, 0.1);
+    			mc.sd_C = new_vec(NBndry, 0.1);
+    			mc.acpt_T = new_ivec(N);
+    			mc.acpt_mu = new_ivec(M);
+    			mc.acpt_Lambda = new_ivec(M);
+    			mc.acpt_sgmE = new_ivec(M);
+    			mc.acpt_C = new_ivec(NBndry);
+    			
+    			for (s = 1; s <= burn_in; s++)
+    			{
+    				sweep(mc, 0);
+    				if (s % 100 == 0)
+    				{
+    					ck = 0;
+    					adapt(mc.sd_T, mc.acpt_T, 0, N, &ck);
+    					adapt(mc.sd_mu, mc.acpt_mu, 0, M, &ck);
+    					adapt(mc.sd_Lambda, mc.acpt_Lambda, 0, M, &ck);
+    					adapt(mc.sd_sgmE, mc.acpt_sgmE, 0, M, &ck);
+    					adapt(mc.sd_C, mc.acpt_C, 1, NBndry - 1, &ck);
+    					dispMessage.ShowMessage("burn-in " + s + "/" + burn_in + ", ck " + ck);
+    				}
+    			}
+    			for (s = 1; s <= NSimu; s++)
+    			{
+    				for (i = 0; i < N; i++)
+    					mc.T[s][i] = mc.T[s - 1][i];
+    				for (j = 0; j < M; j++)
+    				{
+    					mc.mu[s][j] = mc.mu[s - 1][j];
+    					mc.Lambda[s][j] = mc.Lambda[s - 1][j];
+    					mc.sgmE[s][j] = mc.sgmE[s - 1][j];
+    				}
+    				for (k = 0; k < NBndry; k++)
+    					mc.C[s][k] = mc.C[s - 1][k];
+    				sweep(mc, s);
+    				if (s % 100 == 0)
+    					dispMessage.ShowMessage("sampling " + s + "/" + NSimu);
+    			}
+    			
+    			Double* d = mc.Rel + 1;
+    			Double EAP = 0, SD = 0;
+    			for (s = 0; s < NSimu; s++)
+    				EAP += d[s];
+    			EAP /= NSimu;
+    			for (s = 0; s < NSimu; s++)
+    				SD += sqr(d[s] - EAP);
+    			SD = Math.Sqrt(SD / NSimu);
+    			qSort(d, 0, NSimu - 1);
+    			int below = 0;
+    			while (check(d, rho, below, NSimu - 1))
+    				below++;
+    			CalcDistri calcDistri = new CalcDistri();
+    			calcDistri.Init(1000, 0, 1000, 0, 1, 1.06 * SD * Math.Pow(NSimu, -0.2), d, NSimu, mc.header_msg);
+    			calcDistri.do_calc();
+    			int k_max = 0;
+    			for (k = 1; k <= 1000; k++)
+    				if (calcDistri.distri[k] > calcDistri.distri[k_max])
+    					k_max = k;
+    			calcDistri.Dispose();
+    			fout.WriteLine(r + "\t" + rho + "\t" + EAP + "\t" + SD + "\t" + d[NSimu / 2] + "\t" + k_max / 1000.0
+    				+ "\t" + d[(int)(0.025 * NSimu)] + "\t" + d[(int)(0.975 * NSimu)] + "\t" + (Double)below / NSimu);
+    			fout.Flush();
+    			stream = *mc.rn;
+    			mc.Dispose();
+    		}
+    		dispMessage.Close();
+    		dispMessage.Dispose();
+    		fout.Close();
+    		for (i = 0; i < N; i++)
+    			Module1.delete(XCat[i]);
+    		Module1.delete(XCat);
+    		Module1.delete(modelC);
+    	}
+    	
+    	Double* new_vec(int n, Double v)
+    	{
+    		Double* result = (Double*)Module1.@new((uint)(n * sizeof(Double)));
+    		for (int i = 0; i < n; i++)
+    			result[i] = v;
+    		return result;
+    	}
+    	
+    	int* new_ivec(int n)
+    	{
+    		int* result = (int*)Module1.@new((uint)(n * sizeof(int)));
+    		for (int i = 0; i < n; i++)
+    			result[i] = 0;
+    		return result;
+    	}
+    	
+    	/// <summary>
+    	/// Rows 0..NSimu of n values each, all set to v.
+    	/// </summary>
+    	Double** new_chain(int NSimu, int n, Double v)
+    	{
+    		Double** result = (Double**)Module1.@new((uint)((NSimu + 1) * sizeof(Double*)));
+    		for (int s = 0; s <= NSimu; s++)
+    			result[s] = new_vec(n, v);
+    		return result;
+    	}
+    	
+    	/// <summary>
+    	/// Multiplies sd[n1..n2-1] by scale_sgm of the acceptance rates of the last 100 sweeps and
+    	/// starts their counts again.
+    	/// </summary>
+    	void adapt(Double* sd, int* acpt, int n1, int n2, int* ck)
+    	{
+    		for (int k = n1; k < n2; k++)
+    		{
+    			sd[k] *= scale_sgm(acpt[k] / 100.0, ck);
+    			acpt[k] = 0;
+    		}
+    	}
+    	
+    	/// <summary>
+    	/// Standard normal distribution function, from the complementary error function (fractional
+    	/// error below 1.2e-7).
+    	/// </summary>
+    	Double pnorm(Double x)
+    	{
+    		Double z = Math.Abs(x) / Math.Sqrt(2);
+    		Double t = 1 / (1 + 0.5 * z);
+    		Double erfc = t * Math.Exp(-z * z - 1.26551223 + t * (1.00002368 + t * (0.37409196 + t * (0.09678418
+    			+ t * (-0.18628806 + t * (0.27886807 + t * (-1.13520398 + t * (1.48851587 + t * (-0.82215223 + t * 0.17087277)))))))));
+    		return x < 0 ? erfc / 2 : 1 - erfc / 2;
+    	}
+    	
+    	/// <summary>
+    	/// Log likelihood of the responses of subjects i1..i2-1 to items j1..j2-1 under row s.
+    	/// </summary>
+    	Double log_lik(MCMC_Cat mc, int s, int i1, int i2, int j1, int j2)
+    	{
+    		Double result = 0;
+    		Double* C = mc.C[s];
+    		for (int i = i1; i < i2; i++)
+    		{
+    			for (int j = j1; j < j2; j++)
+    			{
+    				int x = mc.XCat[i][j];
+    				Double m = mc.mu[s][j] + mc.Lambda[s][j] * mc.T[s][i];
+    				Double lo = x > 1 ? (C[x - 2] - m) / mc.sgmE[s][j] : Double.NegativeInfinity;
+    				Double hi = x <= mc.NBndry ? (C[x - 1] - m) / mc.sgmE[s][j] : Double.PositiveInfinity;
+    				// Above the mean the upper tails keep their precision.
+    				result += Math.Log(lo > 0 ? pnorm(-lo) - pnorm(-hi) : pnorm(hi) - pnorm(lo));
+    			}
+    		}
+    		return result;
+    	}
+    	
+    	/// <summary>
+    	/// Metropolis step for *x within (lo, hi), with a N(0,1) prior when normal_prior, else flat.
+    	/// </summary>
+    	void mh_step(MCMC_Cat mc, int s, Double* x, Double sd, int* acpt, bool normal_prior, Double lo, Double hi,
+    		int i1, int i2, int j1, int j2)
+    	{
+    		Double old = *x;
+    		Double lp = log_lik(mc, s, i1, i2, j1, j2) - (normal_prior ? sqr(old) / 2 : 0);
+    		*x = old + sd * mc.rn->rand_n();
+    		if (*x > lo && *x < hi
+    			&& Math.Log(mc.rn->rand_u()) < log_lik(mc, s, i1, i2, j1, j2) - (normal_prior ? sqr(*x) / 2 : 0) - lp)
+    			(*acpt)++;
+    		else
+    			*x = old;
+    	}
+    	
+    	/// <summary>
+    	/// One sweep over row s: each T_i, then each item's mu, Lambda and sgmE, then the boundaries
+    	/// between the fixed first and last; then Rel[s].
+    	/// </summary>
+    	void sweep(MCMC_Cat mc, int s)
+    	{
+    		Double inf = Double.PositiveInfinity;
+    		int i, j, k;
+    		for (i = 0; i < mc.N; i++)
+    			mh_step(mc, s, mc.T[s] + i, mc.sd_T[i], mc.acpt_T + i, true, -inf, inf, i, i + 1, 0, mc.M);
+    		for (j = 0; j < mc.M; j++)
+    		{
+    			mh_step(mc, s, mc.mu[s] + j, mc.sd_mu[j], mc.acpt_mu + j, true, -inf, inf, 0, mc.N, j, j + 1);
+    			mh_step(mc, s, mc.Lambda[s] + j, mc.sd_Lambda[j], mc.acpt_Lambda + j, true, -inf, inf, 0, mc.N, j, j + 1);
+    			mh_step(mc, s, mc.sgmE[s] + j, mc.sd_sgmE[j], mc.acpt_sgmE + j, false, 0, inf, 0, mc.N, j, j + 1);
+    		}
+    		for (k = 1; k < mc.NBndry - 1; k++)
+    			mh_step(mc, s, mc.C[s] + k, mc.sd_C[k], mc.acpt_C + k, false, mc.C[s][k - 1], mc.C[s][k + 1], 0, mc.N, 0, mc.M);
+    		Double sum_L = 0, sum_E = 0;
+    		for (j = 0; j < mc.M; j++)
+    		{
+    			sum_L += mc.Lambda[s][j];
+    			sum_E += sqr(mc.sgmE[s][j]);
+    		}
+    		mc.Rel[s] = sqr(sum_L) / (sqr(sum_L) + sum_E);
     	}
     	
     	void buttonClose_Click(Object sender, EventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using BayesOmegaCat;
 
 namespace mcmc_cat
@@ -313,6 +314,22 @@ namespace mcmc_cat
     		dispMessage.Close();
     		if (dispMessage != null)
     			((IDisposable)dispMessage).Dispose();
+    	}
+    }
+    
+    /// <summary>
+    /// The allocation pair of the unmanaged arrays.
+    /// </summary>
+    internal static unsafe class Module1
+    {
+    	public static void* @new(uint size)
+    	{
+    		return (void*)Marshal.AllocHGlobal((IntPtr)(long)size);
+    	}
+    	
+    	public static void delete(void* p)
+    	{
+    		Marshal.FreeHGlobal((IntPtr)p);
     	}
     }
 }
