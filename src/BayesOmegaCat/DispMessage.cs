@@ -21,7 +21,7 @@ namespace BayesOmegaCat
     	void DisposeComponents()
     	{
     		if (components != null)
-    			((IDisposable)components).Dispose();
+    			components.Dispose();
     	}
     	
     	protected override void Dispose(bool disposing)
@@ -49,18 +49,14 @@ namespace BayesOmegaCat
     		SuspendLayout();
     		label1.AutoSize = true;
     		label1.Font = new Font("MS UI Gothic", 12F, FontStyle.Regular, GraphicsUnit.Point, 128);
-    		Point point = new Point(38, 51);
-    		label1.Location = point;
+    		label1.Location = new Point(38, 51);
     		label1.Name = "label1";
-    		Size size = new Size(46, 16);
-    		label1.Size = size;
+    		label1.Size = new Size(46, 16);
     		label1.TabIndex = 0;
     		label1.Text = "label1";
-    		SizeF sizef = new SizeF(6F, 12F);
-    		AutoScaleDimensions = sizef;
+    		AutoScaleDimensions = new SizeF(6F, 12F);
     		AutoScaleMode = AutoScaleMode.Font;
-    		Size size2 = new Size(438, 135);
-    		ClientSize = size2;
+    		ClientSize = new Size(438, 135);
     		Controls.Add(label1);
     		Name = "DispMessage";
     		Text = "DispMessage";

@@ -31,7 +31,7 @@ namespace EqLmbd4C3m10n200
     	void DisposeComponents()
     	{
     		if (components != null)
-    			((IDisposable)components).Dispose();
+    			components.Dispose();
     	}
     	
     	protected override void Dispose(bool disposing)
@@ -60,30 +60,24 @@ namespace EqLmbd4C3m10n200
     		saveFileDialog1 = new SaveFileDialog();
     		openFileDialog1 = new OpenFileDialog();
     		SuspendLayout();
-    		Point point = new Point(39, 108);
-    		buttonGO.Location = point;
+    		buttonGO.Location = new Point(39, 108);
     		buttonGO.Name = "buttonGO";
-    		Size size = new Size(75, 23);
-    		buttonGO.Size = size;
+    		buttonGO.Size = new Size(75, 23);
     		buttonGO.TabIndex = 0;
     		buttonGO.Text = "GO";
     		buttonGO.UseVisualStyleBackColor = true;
     		buttonGO.Click += buttonGO_Click;
-    		Point point2 = new Point(164, 110);
-    		buttonClose.Location = point2;
+    		buttonClose.Location = new Point(164, 110);
     		buttonClose.Name = "buttonClose";
-    		Size size2 = new Size(75, 23);
-    		buttonClose.Size = size2;
+    		buttonClose.Size = new Size(75, 23);
     		buttonClose.TabIndex = 1;
     		buttonClose.Text = "Close";
     		buttonClose.UseVisualStyleBackColor = true;
     		buttonClose.Click += new EventHandler(buttonClose_Click);
     		openFileDialog1.FileName = "openFileDialog1";
-    		SizeF sizef = new SizeF(6F, 12F);
-    		AutoScaleDimensions = sizef;
+    		AutoScaleDimensions = new SizeF(6F, 12F);
     		AutoScaleMode = AutoScaleMode.Font;
-    		Size size3 = new Size(284, 262);
-    		ClientSize = size3;
+    		ClientSize = new Size(284, 262);
     		Controls.Add(buttonClose);
     		Controls.Add(buttonGO);
     		Name = "Form1";
