@@ -106,29 +106,29 @@ namespace EqLmbd4C3m10n200
     	String SeekStr(String str, int pos)
     	{
     		String result = "";
-    		char[] array = new char[5];
-    		array[0] =  ' ';
-    		array[1] =  '\t';
-    		array[2] =  ',';
-    		array[3] =  '腀';
-    		array[4] =  '/';
-    		String[] array2 = str.Split(array);
-    		int num = array2.Length;
-    		int num2 = -1;
-    		int num3 = 0;
+    		char[] separators = new char[5];
+    		separators[0] = ' ';
+    		separators[1] = '\t';
+    		separators[2] = ',';
+    		separators[3] = '腀';
+    		separators[4] = '/';
+    		String[] tokens = str.Split(separators);
+    		int n_tokens = tokens.Length;
+    		int k_token = -1;
+    		int i = 0;
     		for (; ; )
     		{
-    			if (array2[num3].Length > 0)
+    			if (tokens[i].Length > 0)
     			{
-    				num2++;
+    				k_token++;
     			}
-    			num3++;
-    			if (num2 == pos)
+    			i++;
+    			if (k_token == pos)
     			{
-    				result = array2[num3 - 1];
+    				result = tokens[i - 1];
     				break;
     			}
-    			if (!(num3 < num))
+    			if (!(i < n_tokens))
     			{
     				break;
     			}
@@ -148,24 +148,24 @@ namespace EqLmbd4C3m10n200
     	/// </summary>
     	int ConvXtoCat(Double v)
     	{
-    		int num = 0;
+    		int cat = 0;
     		
     		// Checking the top boundary first guarantees the scan below stops inside the array.
     		if (modelC[NBndry - 1] <= v)
     		{
-    			num = NBndry + 1;
+    			cat = NBndry + 1;
     		}
     		else
     		{
     			int i = 0;
     			while (modelC[i] < v)
     			{
-    				num++;
+    				cat++;
     				i++;
     			}
-    			num++;
+    			cat++;
     		}
-    		return num;
+    		return cat;
     	}
     	
     	/// <summary>
@@ -178,36 +178,36 @@ namespace EqLmbd4C3m10n200
     		{
     			for (; ; )
     			{
-    				Double num = d[(Lb + Ub) / 2];
+    				Double pivot = d[(Lb + Ub) / 2];
     				int i = Lb;
-    				int i2 = Ub;
+    				int j = Ub;
     				do
     				{
-    					if (d[i] < num)
+    					if (d[i] < pivot)
     					{
     						do
     						{
     							i++;
-    						} while (d[i] < num);
+    						} while (d[i] < pivot);
     					}
-    					if (num < d[i2])
+    					if (pivot < d[j])
     					{
     						do
     						{
-    							i2--;
-    						} while (num < d[i2]);
+    							j--;
+    						} while (pivot < d[j]);
     					}
-    					if (i > i2)
+    					if (i > j)
     					{
     						break;
     					}
-    					Double num2 = d[i];
-    					d[i] = d[i2];
-    					d[i2] = num2;
+    					Double tmp = d[i];
+    					d[i] = d[j];
+    					d[j] = tmp;
     					i++;
-    					i2--;
-    				} while (i <= i2);
-    				qSort(d, Lb, i2);
+    					j--;
+    				} while (i <= j);
+    				qSort(d, Lb, j);
     				Lb = i;
     				// i at or beyond Ub leaves nothing to sort on the right.
     				if (i >= Ub)
