@@ -62,77 +62,72 @@ namespace mcmc_cat
     	/// </summary>
     	public void clear_me()
     	{
-    		
-    		int num8;
-    		int num7;
-    		int num6;
-    		int num5;
-    		int num4;
+    		int s;
     		
     		if (rn != null)
     			Module1.delete(rn);
     		if (Lambda != null)
     		{
-    			num4 = 0;
-    			if (num4 <= NSimu)
+    			s = 0;
+    			if (s <= NSimu)
     			{
     				do 
     				{
-    					Module1.delete(Lambda[num4]);
-    					num4++;
-    				} while (!(num4 > NSimu));
+    					Module1.delete(Lambda[s]);
+    					s++;
+    				} while (!(s > NSimu));
     			}
     			Module1.delete(Lambda);
     		}
     		if (C != null)
     		{
-    			num5 = 0;
-    			if (num5 <= NSimu)
+    			s = 0;
+    			if (s <= NSimu)
     			{
     				do 
     				{
-    					Module1.delete(C[num5]);
-    					num5++;
-    				} while (!(num5 > NSimu));
+    					Module1.delete(C[s]);
+    					s++;
+    				} while (!(s > NSimu));
     			}
     			Module1.delete(C);
     		}
     		if (sgmE != null)
     		{
-    			num6 = 0;
-    			if (num6 <= NSimu)
+    			s = 0;
+    			if (s <= NSimu)
     			{
     				do 
     				{
-    					Module1.delete(sgmE[num6]);
-    					num6++;
-    				} while (!(num6 > NSimu));
+    					Module1.delete(sgmE[s]);
+    					s++;
+    				} while (!(s > NSimu));
     			}
     			Module1.delete(sgmE);
     		}
     		if (T != null)
     		{
-    			num7 = 0;
-    			if (num7 <= NSimu)
+    			s = 0;
+    			if (s <= NSimu)
     			{
     				do 
     				{
-    					Module1.delete(T[num7]);
-    					num7++;
-    				} while (!(num7 > NSimu));
+    					Module1.delete(T[s]);
+    					s++;
+    				} while (!(s > NSimu));
     			}
     			Module1.delete(T);
     		}
     		if (mu != null)
     		{
-    			num8 = 0;
-    			if (num8 <= NSimu)
+    			s = 0;
+    			if (s <= NSimu)
     			{
     				do 
     				{
-    					Module1.delete(mu[num8]);
-    					num8++;
-    				} while (!(num8 > NSimu));
+    					Module1.delete(mu[s]);
+    					s++;
+    				} while (!(s > NSimu));
     			}
     			Module1.delete(mu);
     		}
@@ -212,16 +207,16 @@ namespace mcmc_cat
     	public void Init(int vn, int vn1, int vn2, Double vs_x, Double ve_x, Double vw, 
     		Double* vsamples, int vn_data, string vmsg)
     	{
-    		int num;
-    		uint size;
-    		uint size2;
+    		int i;
+    		uint size_samples;
+    		uint size_distri;
     		
     		n = vn;
     		if ((uint)(vn + 1) <= 536870911u)
-    			size2 = (uint)(vn + 1 << 3);
+    			size_distri = (uint)(vn + 1 << 3);
     		else
-    			size2 = 4294967295u;
-    		distri = (Double*)Module1.@new(size2);
+    			size_distri = 4294967295u;
+    		distri = (Double*)Module1.@new(size_distri);
     		n1 = vn1;
     		n2 = vn2;
     		s_x = vs_x;
@@ -229,18 +224,18 @@ namespace mcmc_cat
     		w = vw;
     		n_data = vn_data;
     		if ((uint)vn_data <= 536870911u)
-    			size = (uint)(vn_data << 3);
+    			size_samples = (uint)(vn_data << 3);
     		else
-    			size = 4294967295u;
-    		samples = (Double*)Module1.@new(size);
-    		num = 0;
-    		if (num < n_data)
+    			size_samples = 4294967295u;
+    		samples = (Double*)Module1.@new(size_samples);
+    		i = 0;
+    		if (i < n_data)
     		{
     			do 
     			{
-    				samples[num] = vsamples[num];
-    				num++;
-    			} while (!(num >= n_data));
+    				samples[i] = vsamples[i];
+    				i++;
+    			} while (!(i >= n_data));
     		}
     		msg = vmsg;
     	}
@@ -255,8 +250,8 @@ namespace mcmc_cat
     	/// </summary>
     	public Double kernel(Double x, Double c, Double w)
     	{
-    		Double num = (x - c) / w;
-    		return Math.Exp(num * num * -0.5);
+    		Double z = (x - c) / w;
+    		return Math.Exp(z * z * -0.5);
     	}
     	
     	/// <summary>
@@ -265,21 +260,21 @@ namespace mcmc_cat
     	/// </summary>
     	public Double k_ave(Double x)
     	{
-    		int num;
+    		int i;
     	
     		Double result;
-    		Double num2;
+    		Double z;
     		
-    		num = 0;
+    		i = 0;
     		result = 0;
-    		if (num < n_data)
+    		if (i < n_data)
     		{
     			do 
     			{
-    				num2 = (x - samples[num]) / w;
-    				result = Math.Exp(num2 * num2 * -0.5) + result;
-    				num++;
-    			} while (!(num >= n_data));
+    				z = (x - samples[i]) / w;
+    				result = Math.Exp(z * z * -0.5) + result;
+    				i++;
+    			} while (!(i >= n_data));
     		}
     		return result / (Math.Sqrt(6.283185307179586) * w * n_data);
     	}
