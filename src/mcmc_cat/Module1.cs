@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
 using BayesOmegaCat;
 
@@ -215,7 +214,7 @@ namespace mcmc_cat
     		if ((uint)(vn + 1) <= 536870911u)
     			size_distri = (uint)(vn + 1 << 3);
     		else
-    			size_distri = 4294967295u;
+    			size_distri = uint.MaxValue;
     		distri = (Double*)Module1.@new(size_distri);
     		n1 = vn1;
     		n2 = vn2;
@@ -226,7 +225,7 @@ namespace mcmc_cat
     		if ((uint)vn_data <= 536870911u)
     			size_samples = (uint)(vn_data << 3);
     		else
-    			size_samples = 4294967295u;
+    			size_samples = uint.MaxValue;
     		samples = (Double*)Module1.@new(size_samples);
     		i = 0;
     		if (i < n_data)
@@ -276,7 +275,7 @@ namespace mcmc_cat
     				i++;
     			} while (!(i >= n_data));
     		}
-    		return result / (Math.Sqrt(6.283185307179586) * w * n_data);
+    		return result / (Math.Sqrt(2 * Math.PI) * w * n_data);
     	}
     	
     	/// <summary>
@@ -285,30 +284,26 @@ namespace mcmc_cat
     	/// </summary>
     	public void do_calc()
     	{
-    		int num;
-    		int i;
+    		int k;
     		
     		DispMessage dispMessage = new DispMessage();
     		dispMessage.Show();
     		dispMessage.ShowMessage(msg + "I'm calculating...");
-    		num = n1;
-    		i = n2;
-    		if (num <= i)
+    		k = n1;
+    		if (k <= n2)
     		{
     			do 
     			{
-    				if (num - num / 1000 * 1000 == 0)
+    				if (k % 1000 == 0)
     				{
-    					dispMessage.ShowMessage(string.Concat(string.Concat(string.Concat(string.Concat(msg, ": "), (num.ToString())), "/"), (i - n1).ToString()));
+    					dispMessage.ShowMessage(msg + ": " + k + "/" + (n2 - n1));
     				}
-    				distri[num] = k_ave((e_x - s_x) * num / n + s_x);
-    				num++;
-    				i = n2;
-    			} while (!(num > i));
+    				distri[k] = k_ave((e_x - s_x) * k / n + s_x);
+    				k++;
+    			} while (!(k > n2));
     		}
     		dispMessage.Close();
-    		if (dispMessage != null)
-    			((IDisposable)dispMessage).Dispose();
+    		dispMessage.Dispose();
     	}
     }
     
